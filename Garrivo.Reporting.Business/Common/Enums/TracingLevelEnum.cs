@@ -1,0 +1,9 @@
+namespace Garrivo.Common.Enums
+{
+    public enum TracingLevelEnum
+    {
+        None = 0,
+        Basic = 1,
+        Detailed = 2
+    }
+}
