@@ -21,8 +21,7 @@ namespace Garrivo.Reporting.Business.Utilities
         /// </summary>
         private static readonly string[][] _counters =
         {
-            new[] { "Processor", "% Processor Time", "_Total" },
-            new[] { "Memory", "Available MBytes", "" }
+            new[] { "Processor", "% Processor Time", "_Total" }
         };
 
         public static List<CachedPerformanceCounter> Cache { get; private set; } = new List<CachedPerformanceCounter>();
