@@ -29,19 +29,12 @@ namespace Garrivo.Reporting.Business.Agents
             using (var context = new TSLDbContext())
             {
                 var lastDay = Option.GetOption_DateTime(_lastDayOption);
-                var oldest = context.RunningProcesses.Min(p => (DateTime?)p.StartedOn);
-                if (lastDay != DateTime.MinValue)
-                {
-                    day = lastDay.Date.AddDays(1);
-                }
-                else if (oldest.HasValue)
-                {
-                    day = oldest.Value.Date;
-                }
-                else
+                var firstDay = lastDay != DateTime.MinValue ? lastDay.Date.AddDays(1) : context.RunningProcesses.Min(p => (DateTime?)p.StartedOn);
+                if (!firstDay.HasValue)
                 {
                     return false;
                 }
+                day = firstDay.Value.Date;
                 if (day >= DateTime.Now.Date)
                 {
                     return false;
