@@ -8,7 +8,11 @@ if [ -n "$missing" ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing
 fi
-pg_lsclusters -h | grep -q online || pg_ctlcluster 15 main start
+if ! pg_lsclusters -h | grep -q online; then
+    # A lock file left by a server that no longer runs stops the start.
+    pgrep -x postgres >/dev/null || rm -f /var/run/postgresql/.s.PGSQL.5432*
+    pg_ctlcluster 15 main start
+fi
 sql() { su postgres -c "psql -qtAc \"$1\""; }
 [ "$(sql "SELECT 1 FROM pg_roles WHERE rolname='garrivo'")" = 1 ] || sql "CREATE ROLE garrivo LOGIN CREATEDB PASSWORD 'garrivo'"
 for db in garrivo garrivo_test; do
