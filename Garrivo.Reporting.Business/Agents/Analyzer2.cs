@@ -48,7 +48,7 @@ namespace Garrivo.Reporting.Business.Agents
                         var now = DateTime.Now;
                         foreach (var process in LocalAccounts.GetProcesses(server.ServerName))
                         {
-                            var user = GetOrAddUser(context, users, process.UserName);
+                            var user = GetOrAddUser(users, process.UserName);
                             if (!user.LoggingEnabled)
                             {
                                 continue;
@@ -89,14 +89,14 @@ namespace Garrivo.Reporting.Business.Agents
             _running = running;
         }
 
-        private static UsersRow GetOrAddUser(TSLDbContext context, List<UsersRow> users, string username)
+        private static UsersRow GetOrAddUser(List<UsersRow> users, string username)
         {
             var user = users.FirstOrDefault(u => u.Username == username);
             if (user == null)
             {
-                user = new UsersRow { Username = username, FirstName = "", LastName = "", FullName = "", LoggingEnabled = true, UpdateEnabled = true, Domain = "", Email = "", RoleID = (int)RolesEnum.User };
-                context.Users.Add(user);
-                context.SaveChanges();
+                var table = new Users();
+                table.Insert(username, "", "", "", true, true, "", "", (int)RolesEnum.User);
+                user = table.GetByUsername(username);
                 users.Add(user);
             }
             return user;
