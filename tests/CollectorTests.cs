@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using ServiceControllerStatus = System.ServiceProcess.ServiceControllerStatus;
 using Garrivo.Reporting.Base;
 using Garrivo.Reporting.Business;
@@ -80,6 +81,22 @@ namespace Garrivo.Reporting.Tests
                 Assert.Equal("root", fullNames["root"]);
                 Assert.Equal("old", fullNames["nosuchuser"]);
                 Assert.Equal("old", fullNames["daemon"]);
+            }
+        }
+
+        [Fact]
+        public void DaemonWithSingleRunDoesOnePassAndReturns()
+        {
+            using (var context = TestDatabase.Reset())
+            {
+                Option.UpdateOption(OptionEnum.CollectingInterval, "2");
+                context.TerminalServers.Add(new TerminalServer { ServerName = "stale", IsOnline = true, LastSeenOn = DateTime.Now.AddHours(-1) });
+                context.SaveChanges();
+
+                Assert.True(Task.Run(() => TestDatabase.RunCollector("/d", "/s")).Wait(TimeSpan.FromSeconds(60)));
+                Assert.NotNull(context.AgentServers.Single(a => a.ServerName == Environment.MachineName).LastMaintenance);
+                Assert.False(context.TerminalServers.AsNoTracking().Single().IsOnline);
+                Assert.Equal(new[] { "Analyzer2 running.", "ServerStatusCollector running.", "stale is offline" }, context.ServiceLogs.Select(l => l.Message).OrderBy(m => m));
             }
         }
 

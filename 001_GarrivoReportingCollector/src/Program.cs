@@ -645,9 +645,10 @@ namespace Garrivo.Reporting.Collector
                                                 fileToSave = Path.Combine(dirToSaveFile.FullName,
                                                     report.ReportName + "." + ((ExportFormatEnum) exportFormat).ToString());
 
-                                                var stream = new FileStream(fileToSave, System.IO.FileMode.Create);
-                                                rc.Print((ExportFormatEnum) exportFormat, stream);
-                                                stream.Close();
+                                                using (var stream = new FileStream(fileToSave, System.IO.FileMode.Create))
+                                                {
+                                                    rc.Print((ExportFormatEnum) exportFormat, stream);
+                                                }
                                             } 
 
                                             // Only a missing file counts as failure here. A file
@@ -674,8 +675,9 @@ namespace Garrivo.Reporting.Collector
         }
 
         /// <summary>
-        /// This never returns. Each pass runs maintenance and then the offline check, each with a
-        /// new instance that is disposed, and then waits the configured interval.
+        /// Each pass runs maintenance and then the offline check, each with a new instance that is
+        /// disposed, and then waits the configured interval. With SingleRun it returns after one
+        /// pass, so the collectors started above get their first pass in; otherwise it never returns.
         /// </summary>
         public static void Execute(bool SingleRun, bool Warmup)
         {
@@ -689,7 +691,7 @@ namespace Garrivo.Reporting.Collector
 
             ServiceLogger.LogOperation(ServiceLogSourceEnum.Collector, ServiceLogTypeEnum.Info, $"Analyzer2 running.");
             Analyzer2.StartCollecting();
-            while (true)
+            do
             {
                 using (MaintenanceManager maintenanceManager = new MaintenanceManager(Environment.MachineName))
                 {
@@ -702,6 +704,7 @@ namespace Garrivo.Reporting.Collector
                 }
                 Thread.Sleep(Option.GetInterval());
             }
+            while (!SingleRun);
         }
 
         private enum TaskTypeEnum

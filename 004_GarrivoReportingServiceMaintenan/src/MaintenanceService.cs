@@ -24,6 +24,7 @@ namespace Garrivo.Reporting.Service.Maintenance
       private static short _numRetries;
       private static DateTime _lastServiceStoppedSent;
       private IContainer components;
+      private Timer _timer;
 
       public MaintenanceService()
       {
@@ -32,16 +33,17 @@ namespace Garrivo.Reporting.Service.Maintenance
 
       protected override void  OnStart(string[] args)
       {
-	      var timer = new Timer
+	      _timer = new Timer
 						 {
 							 Interval = 1000 * 60 // one minute
 						 };
-	      timer.Elapsed += OnTimer;
-	      timer.Start();
+	      _timer.Elapsed += OnTimer;
+	      _timer.Start();
       }
 
       protected override void  OnStop()
       {
+         _timer.Dispose();
       }
 
       public void OnTimer(object sender, ElapsedEventArgs args)
@@ -69,6 +71,7 @@ namespace Garrivo.Reporting.Service.Maintenance
          {
             EventLogManager.WriteEntry(string.Format("{0} is not installed!", AppProperties.ServiceDisplayName), EventLogEntryType.Error);
             Stop();
+            return;
          }
          try
          {
