@@ -216,7 +216,7 @@ namespace Garrivo.Reporting.Collector
                     }
                     else if (UpdateAD)
                     {
-                        using (var defManager = new UpdateManager())
+                        using (var updateManager = new UpdateManager())
                         {
 
                         }
@@ -227,13 +227,13 @@ namespace Garrivo.Reporting.Collector
 
         private static void PerformanceCountersOnLogDebugMessage(object sender, DebugPCData debugPcData)
         {
-            var elapsed = String.Format("{0},{1},{2},{3},{4},{5}",
+            var line = String.Format("{0},{1},{2},{3},{4},{5}",
                 sender.GetType().Name,
                 DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
                 debugPcData.ServerName, debugPcData.Step, debugPcData.TimeElapsedMiliseconds, debugPcData.Message);
 
-            Console.WriteLine(elapsed);
-            _debugMessages.Enqueue(elapsed);
+            Console.WriteLine(line);
+            _debugMessages.Enqueue(line);
         }
 
         private static void WriteDebugMessagesPeriodically()
@@ -242,18 +242,18 @@ namespace Garrivo.Reporting.Collector
             {
                 while (true)
                 {
-                    List<string> teList = new List<string>();
+                    List<string> messages = new List<string>();
                     // Each cycle drains everything queued so far and writes it with a single
                     // append. The file is relative to the working directory and is created on the
                     // first write.
-                    while (_debugMessages.TryDequeue(out string te))
+                    while (_debugMessages.TryDequeue(out string message))
                     {
-                        teList.Add(te);
+                        messages.Add(message);
                     }
 
-                    if (teList.Any())
+                    if (messages.Any())
                     {
-                        File.AppendAllText($"pc_output.txt", String.Join(Environment.NewLine, teList) + Environment.NewLine);
+                        File.AppendAllText($"pc_output.txt", String.Join(Environment.NewLine, messages) + Environment.NewLine);
                     }
                     await Task.Delay(10 * 1000);
                 }
@@ -306,13 +306,13 @@ namespace Garrivo.Reporting.Collector
             sqlConn.Open();
 
             //adding the current user with logging enabled if missing
-            string sinsert = "Insert into [Users]([Username], [LoggingEnabled], [UpdateEnabled], [Domain], [FullName], [FullUsername], [RoleID]) values (@userName, 1, 1, @domain, '', @fullUsername, " + (int)RolesEnum.Administrator + ")";
+            string sql = "Insert into [Users]([Username], [LoggingEnabled], [UpdateEnabled], [Domain], [FullName], [FullUsername], [RoleID]) values (@userName, 1, 1, @domain, '', @fullUsername, " + (int)RolesEnum.Administrator + ")";
             SqlCommand s = new SqlCommand(@"SELECT * FROM [Users] WHERE [Username]=@userName", sqlConn) { CommandTimeout = _TIMEOUT };
             s.Parameters.AddWithValue("@userName", Environment.UserName);
             bool res = s.ExecuteScalar() == null;
             if (res)
             {
-                var insertCommand = new SqlCommand(sinsert, sqlConn);
+                var insertCommand = new SqlCommand(sql, sqlConn);
                 insertCommand.Parameters.AddWithValue("@userName", Environment.UserName);
                 insertCommand.Parameters.AddWithValue("@domain", Environment.UserDomainName);
                 insertCommand.Parameters.AddWithValue("@fullUsername", Environment.UserDomainName.ToUpper() + @"\" + Environment.UserName);
@@ -320,34 +320,34 @@ namespace Garrivo.Reporting.Collector
             }
 
             //>>>>>>DELETE CROSS DAY ACTIVITIES
-            sinsert = "DELETE TOP (10000) FROM [Activities] WHERE DAY([StartedOn])<>DAY([EndedOn]) OR MONTH([StartedOn])<>MONTH([EndedOn]) OR YEAR([StartedOn])<>YEAR([EndedOn])";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            sql = "DELETE TOP (10000) FROM [Activities] WHERE DAY([StartedOn])<>DAY([EndedOn]) OR MONTH([StartedOn])<>MONTH([EndedOn]) OR YEAR([StartedOn])<>YEAR([EndedOn])";
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>UPDATE CROSS DAY ACTIVITIES
-            sinsert = @"UPDATE TOP (10000) [Activities]
+            sql = @"UPDATE TOP (10000) [Activities]
                         SET [Activities].[TimeSpent]= DATEDIFF(s,[StartedOn],[EndedOn])
                         WHERE [Activities].[TimeSpent]<> DATEDIFF(s,[StartedOn],[EndedOn])";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>DELETE CROSS DAY RUNNING PROCESSES
-            sinsert = "DELETE TOP (10000) FROM [RunningProcesses] WHERE DAY([StartedOn])<>DAY([EndedOn]) OR MONTH([StartedOn])<>MONTH([EndedOn]) OR YEAR([StartedOn])<>YEAR([EndedOn])";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            sql = "DELETE TOP (10000) FROM [RunningProcesses] WHERE DAY([StartedOn])<>DAY([EndedOn]) OR MONTH([StartedOn])<>MONTH([EndedOn]) OR YEAR([StartedOn])<>YEAR([EndedOn])";
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>UPDATE CROSS DAY RUNNING PROCESSES
-            sinsert = @"UPDATE TOP (10000) [RunningProcesses]
+            sql = @"UPDATE TOP (10000) [RunningProcesses]
                         SET [RunningProcesses].[TimeSpent]= DATEDIFF(s,[StartedOn],[EndedOn])
                         WHERE [RunningProcesses].[TimeSpent]<> DATEDIFF(s,[StartedOn],[EndedOn])";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>UPDATE CROSS DAY SESSIONS
-            sinsert = "UPDATE TOP (10000) [Sessions] " +
+            sql = "UPDATE TOP (10000) [Sessions] " +
     "SET [Sessions].[EndedOn] = convert(datetime, convert(varchar," + "YEAR([StartedOn]))" + @"+'-'+ convert(varchar," + "MONTH([StartedOn]))" + "+'-'+convert(varchar," + "DAY([StartedOn]))" + "+" + "' 23:59:58', 121) " +
     "WHERE DAY([StartedOn])<>DAY([EndedOn]) OR MONTH([StartedOn])<>MONTH([EndedOn]) OR YEAR([StartedOn])<>YEAR([EndedOn])";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>RESET MIGRATED SESSIONS COLUMN PREVIOUSSESSIONID
-            sinsert = @"UPDATE TOP (10000) [Sessions] set [PreviousSessionID]= Null WHERE [PreviousSessionID] is not Null";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            sql = @"UPDATE TOP (10000) [Sessions] set [PreviousSessionID]= Null WHERE [PreviousSessionID] is not Null";
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>CORRECT MIGRATED SESSIONS COLUMN PREVIOUSSESSIONID
             DataTable dt = new DataTable();
@@ -360,17 +360,17 @@ namespace Garrivo.Reporting.Collector
             CorrectHierarchy(ref dt);
             foreach (DataRow r in dt.Rows)
             {
-                sinsert = @"UPDATE [Sessions] SET [Sessions].[PreviousSessionID]=@parentId WHERE [Sessions].[SessionID]=@id";
-                ExecuteIdUpdate(sinsert, r, sqlConn);
+                sql = @"UPDATE [Sessions] SET [Sessions].[PreviousSessionID]=@parentId WHERE [Sessions].[SessionID]=@id";
+                ExecuteIdUpdate(sql, r, sqlConn);
             }
 
             //>>>>>>UPDATE GROUPS SET EXISTING GROUPS TO TYPE USER
-            sinsert = @"UPDATE TOP (10000) [Groups] SET [GroupTypeID]= 4 WHERE [GroupTypeID]=1";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            sql = @"UPDATE TOP (10000) [Groups] SET [GroupTypeID]= 4 WHERE [GroupTypeID]=1";
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>RESET GROUPS COLUMN PARENTGROUPID
-            sinsert = @"UPDATE [Groups] SET [ParentGroupID]= null WHERE [GroupTypeID]=4";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            sql = @"UPDATE [Groups] SET [ParentGroupID]= null WHERE [GroupTypeID]=4";
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>CORRECT GROUPS COLUMN PARENTGROUPID
             DataTable dt1 = new DataTable();
@@ -383,8 +383,8 @@ namespace Garrivo.Reporting.Collector
             CorrectHierarchy(ref dt1);
             foreach (DataRow r in dt1.Rows)
             {
-                sinsert = @"UPDATE [Groups] SET [Groups].[ParentGroupID]=@parentId WHERE [Groups].[GroupID]=@id";
-                ExecuteIdUpdate(sinsert, r, sqlConn);
+                sql = @"UPDATE [Groups] SET [Groups].[ParentGroupID]=@parentId WHERE [Groups].[GroupID]=@id";
+                ExecuteIdUpdate(sql, r, sqlConn);
             }
 
             //>>>>>>CORRECT SERVERSGROUPS COLUMN GROUPID
@@ -398,21 +398,21 @@ namespace Garrivo.Reporting.Collector
             }
             foreach (DataRow r in dt2.Rows)
             {
-                sinsert = @"UPDATE [ServersGroups] SET [ServersGroups].[GroupID]=@parentId WHERE [ServersGroups].[TerminalServerID]=@id";
-                ExecuteIdUpdate(sinsert, r, sqlConn);
+                sql = @"UPDATE [ServersGroups] SET [ServersGroups].[GroupID]=@parentId WHERE [ServersGroups].[TerminalServerID]=@id";
+                ExecuteIdUpdate(sql, r, sqlConn);
             }
 
             //>>>>>>UPDATE USEINREPORTS COLUMN ON GROUPS
-            sinsert = "UPDATE TOP (10000) [Groups] SET [Groups].[UseInReports]=1 WHERE [Groups].[UseInReports]<>1";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            sql = "UPDATE TOP (10000) [Groups] SET [Groups].[UseInReports]=1 WHERE [Groups].[UseInReports]<>1";
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>UPDATE USEINREPORTS COLUMN ON TERMINALSERVERS
-            sinsert = "UPDATE TOP (10000) [TerminalServers] SET [TerminalServers].[UseInReports]=1 WHERE [TerminalServers].[UseInReports]<>1";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            sql = "UPDATE TOP (10000) [TerminalServers] SET [TerminalServers].[UseInReports]=1 WHERE [TerminalServers].[UseInReports]<>1";
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>UPDATE LOGGINGENABLED COLUMN ON USERS
-            sinsert = "UPDATE TOP (10000) [Users] SET [Users].[LoggingEnabled]=1 WHERE [Users].[LoggingEnabled]<>1";
-            ExecuteBatchCommand(sinsert, sqlConn);
+            sql = "UPDATE TOP (10000) [Users] SET [Users].[LoggingEnabled]=1 WHERE [Users].[LoggingEnabled]<>1";
+            ExecuteBatchCommand(sql, sqlConn);
 
             //>>>>>>ENABLE CUA AGGREGATION CCU JOBS
             new SqlCommand("UPDATE [SystemJobs] SET [SystemJobs].[ForceStart]=1, [SystemJobs].[Enabled]=1, [SystemJobs].[JobStepID]=1 " +
@@ -494,8 +494,8 @@ namespace Garrivo.Reporting.Collector
             do
             {
                 dtBefore = Option.GetOption_DateTime(OptionEnum.LastConcurrentUsagePopulateTime);
-                ConcurrentUsageSummaryAgent w = (ConcurrentUsageSummaryAgent)e.Argument;
-                e.Result = w.Execute();
+                ConcurrentUsageSummaryAgent agent = (ConcurrentUsageSummaryAgent)e.Argument;
+                e.Result = agent.Execute();
                 dtAfter = Option.GetOption_DateTime(OptionEnum.LastConcurrentUsagePopulateTime);
             }
             while (dtAfter.Date != dtBefore.Date);
@@ -519,8 +519,8 @@ namespace Garrivo.Reporting.Collector
             do
             {
                 dtBefore = Option.GetOption_DateTime(OptionEnum.LastDailyPopulate).Date;
-                AggregationAgent w = (AggregationAgent)e.Argument;
-                e.Result = w.Execute();
+                AggregationAgent agent = (AggregationAgent)e.Argument;
+                e.Result = agent.Execute();
                 dtAfter = Option.GetOption_DateTime(OptionEnum.LastDailyPopulate).Date;
             }
             while (dtAfter.Date != dtBefore.Date);
@@ -545,16 +545,16 @@ namespace Garrivo.Reporting.Collector
         /// </summary>
         private static void AddUserPermission()
         {
-            Users uu = new Users();
-            UsersRow usr = uu.GetByUsername(System.Environment.UserName);
-            if (usr == null)
+            Users users = new Users();
+            UsersRow user = users.GetByUsername(System.Environment.UserName);
+            if (user == null)
             {
-                uu.Insert(Environment.UserName, "", "", "", true, true, Environment.UserDomainName, "", (int)RolesEnum.Administrator);
+                users.Insert(Environment.UserName, "", "", "", true, true, Environment.UserDomainName, "", (int)RolesEnum.Administrator);
             }
             else
             {
-                usr.RoleID = (int)RolesEnum.Administrator;
-                uu.Update(usr);
+                user.RoleID = (int)RolesEnum.Administrator;
+                users.Update(user);
             }
         }
 
@@ -600,16 +600,16 @@ namespace Garrivo.Reporting.Collector
                         ReportVisualSettings vs = new ReportVisualSettings(r.DefaultGroupBy, r.DefaultChartType);
                         rc.ReloadReport(rt, f, vs, isPrinting: true);
 
-                        foreach (var exportFormat in Enum.GetValues(typeof(ExportFormatEnum)))
+                        foreach (ExportFormatEnum exportFormat in Enum.GetValues(typeof(ExportFormatEnum)))
                         {
                             // When the report did not reach the Loaded state, only the two XLS
                             // formats are attempted.
-                            if (rc.ReportState == ReportStateEnum.Loaded || (ExportFormatEnum) exportFormat == ExportFormatEnum.PivotXLS || (ExportFormatEnum)exportFormat == ExportFormatEnum.TableXLS)
+                            if (rc.ReportState == ReportStateEnum.Loaded || exportFormat == ExportFormatEnum.PivotXLS || exportFormat == ExportFormatEnum.TableXLS)
                             {
                                 try
                                 {
                                     var fileToSave = "";
-                                    switch ((ExportFormatEnum)exportFormat)
+                                    switch (exportFormat)
                                     {
                                         // HTM, MHT and Image are never written by this export
                                         // loop.
@@ -618,24 +618,24 @@ namespace Garrivo.Reporting.Collector
                                         case ExportFormatEnum.Image:
                                             break;
                                         default:
-                                            if ((ExportFormatEnum) exportFormat == ExportFormatEnum.PivotXLS)
+                                            if (exportFormat == ExportFormatEnum.PivotXLS)
                                             {
                                                 //Check if this needs "pivoting"
                                                 if (!String.IsNullOrEmpty(rc.DynamicSQLCommand))
                                                 {
                                                     fileToSave = Path.Combine(dirToSaveFile.FullName,
                                                     report.ReportName + "-Pivot.xlsx");
-                                                    rc.Print((ExportFormatEnum) exportFormat, fileToSave);
+                                                    rc.Print(exportFormat, fileToSave);
                                                 }
                                             }
-                                            else if ((ExportFormatEnum)exportFormat == ExportFormatEnum.TableXLS)
+                                            else if (exportFormat == ExportFormatEnum.TableXLS)
                                             {
                                                 //Check if this needs "pivoting"
                                                 if (!String.IsNullOrEmpty(rc.DynamicSQLCommand))
                                                 {
                                                     fileToSave = Path.Combine(dirToSaveFile.FullName,
                                                     report.ReportName + "-Table.xlsx");
-                                                    rc.Print((ExportFormatEnum)exportFormat, fileToSave);
+                                                    rc.Print(exportFormat, fileToSave);
                                                 }
                                             }
                                             else
@@ -643,11 +643,11 @@ namespace Garrivo.Reporting.Collector
                                                 // The file extension is the enum member name, for
                                                 // example "Report.PDF" for a member named PDF.
                                                 fileToSave = Path.Combine(dirToSaveFile.FullName,
-                                                    report.ReportName + "." + ((ExportFormatEnum) exportFormat).ToString());
+                                                    report.ReportName + "." + exportFormat.ToString());
 
                                                 using (var stream = new FileStream(fileToSave, System.IO.FileMode.Create))
                                                 {
-                                                    rc.Print((ExportFormatEnum) exportFormat, stream);
+                                                    rc.Print(exportFormat, stream);
                                                 }
                                             } 
 
