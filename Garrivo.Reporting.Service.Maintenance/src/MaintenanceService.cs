@@ -114,13 +114,12 @@ namespace Garrivo.Reporting.Service.Maintenance
             var isEnabled = false;
             using (var wmiWrapperManager = new WMIWrapperManager(computerName, wmiQuery))
             {
-               var get = wmiWrapperManager.Get();
-               var wmiObject = get.FirstOrDefault();
+               var wmiObject = wmiWrapperManager.Get().FirstOrDefault();
                // No matching service leaves the result false, so nothing is started.
                if (wmiObject != null)
                {
-                  string status = wmiObject["StartMode"].ToString();
-                  isEnabled = status != "Disabled";
+                  string startMode = wmiObject["StartMode"].ToString();
+                  isEnabled = startMode != "Disabled";
                }
             }
             return isEnabled;
